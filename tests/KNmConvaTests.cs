@@ -1,4 +1,3 @@
-using KNmConvaBD;
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -50,12 +49,11 @@ namespace KNmConvaBD.Tests
             Assert.Equal("ana", ((object[])vSalida)[0]);
         }
 
-        object[] Entrar()
+        void Entrar()
         {
             object vSalida;
             string vError;
             Assert.Equal(0, Login("ana", "secreto", out vSalida, out vError));
-            return (object[])vSalida;
         }
 
         object[] Sql(params object[] pDatos)
