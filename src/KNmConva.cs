@@ -14,8 +14,9 @@ namespace KNmConvaBD
     public class KNmConva : IKNmConva, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// A channel failure or timeout triggers one reconnect and login, then a single retry; a
-        /// failure during that retry is not caught here and reaches the caller as-is.
+        /// A channel failure triggers one reconnect and login, then a single retry; a failure during
+        /// that retry is not caught here and reaches the caller as-is. A timeout reconnects without
+        /// a retry and is reported with the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -38,11 +39,11 @@ namespace KNmConvaBD
                 object vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (vRetorno != null) ? vRetorno : System.DBNull.Value;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                object vRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (vRetorno != null) ? vRetorno : System.DBNull.Value;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
 
             }
             catch (System.Exception ex)
@@ -308,12 +309,14 @@ namespace KNmConvaBD
 
         /// <summary>
         /// The two values are stored before the channel is built so InicializaServer can rebuild
-        /// the same connection later. The previous channel is replaced without being closed.
+        /// the same connection later. The previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (this.com != null)
+                ((System.ServiceModel.IClientChannel)this.com).Abort();
 
             ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF> vKNmConvaWCF = new ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF>(valueA, valueB);
 
@@ -541,7 +544,7 @@ namespace KNmConvaBD
 
         /// <summary>
         /// The only method declared on IKNmConva that reconnects and retries, once, after a channel
-        /// failure or timeout; the retry casts pDataIN again.
+        /// failure; the retry casts pDataIN again. A timeout reconnects without a retry.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -567,15 +570,11 @@ namespace KNmConvaBD
                 pDataOUT = vDatos;
                 return vRetorno;
             }
-            catch (System.TimeoutException )
+            catch (System.TimeoutException ex)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] vDataIN = (object[])pDataIN;
-                object[] vDatos;
-                int vRetorno = com.EjecutarSQL(vDataIN, out vDatos, out pStError);
-
-                pDataOUT = vDatos;
-                return vRetorno;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using Xunit;
@@ -64,6 +65,19 @@ namespace KNmConvaBD.Tests
             return (object[])vSalida;
         }
 
+        /// <summary>
+        /// Creates a table whose inserts keep the server busy for seconds, and gives the current
+        /// channel a one-second timeout, so an insert times out after the server has applied it.
+        /// </summary>
+        void Lenta(string pTabla)
+        {
+            Sql("create table " + pTabla + " (ID integer)");
+            Sql("create view " + pTabla + "_N as with recursive N(X) as (select 1 union all select X + 1 from N where X < 20000000) select X from N");
+            Sql("create trigger " + pTabla + "_T after insert on " + pTabla + " begin select count(*) from " + pTabla + "_N; end");
+            IContextChannel vCanal = (IContextChannel)typeof(KNmConva).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_conva);
+            vCanal.OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
         void Reabrir()
         {
             g_host.Close();
@@ -104,6 +118,10 @@ namespace KNmConvaBD.Tests
             string vError;
             Assert.Equal(1, g_conva.EjecutarSQL(new object[] { "selec 1" }, out vSalida, out vError));
             Assert.Contains("syntax error", vError);
+
+            Lenta("LENTA4");
+            Assert.Throws<COMException>(() => g_conva.EjecutarSQL(new object[] { "insert into LENTA4 values (1)" }, out vSalida, out vError));
+            Assert.Equal(new object[] { 1L }, Sql("select count(*) from LENTA4")[0]);
         }
 
         [Fact]
@@ -164,6 +182,10 @@ namespace KNmConvaBD.Tests
             Assert.Throws<COMException>(() => g_conva.AS_GetParams("NOPE8", ref vDueno));
             Assert.Equal("", g_conva.AS_DataRequest("PROV8", DBNull.Value));
             Assert.Equal("fila", g_conva.AS_RowRequest("PROV8", "fila", 0, ref vDueno));
+
+            Lenta("LENTA8");
+            Assert.Throws<COMException>(() => g_conva.AS_ApplyUpdates("LENTA8", "<NewDataSet><LENTA8><ID>1</ID></LENTA8></NewDataSet>", -1, out vErrores, ref vDueno));
+            Assert.Equal(new object[] { 1L }, Sql("select count(*) from LENTA8")[0]);
         }
 
         [Fact]
@@ -192,6 +214,9 @@ namespace KNmConvaBD.Tests
         {
             Entrar();
             Reabrir();
+            object vSalida;
+            string vTexto;
+            Assert.Throws<COMException>(() => g_conva.EjecutarSQL(new object[] { "select 1" }, out vSalida, out vTexto));
             Assert.Equal(new object[] { 1L }, Sql("select 1")[0]);
 
             Reabrir();
@@ -201,7 +226,6 @@ namespace KNmConvaBD.Tests
             Assert.Equal(1, vFilas);
 
             Reabrir();
-            object vSalida;
             COMException vError = Assert.Throws<COMException>(() => g_conva.Generic(new object[] { "a" }, out vSalida));
             Assert.Contains("inactividad", vError.Message);
         }
