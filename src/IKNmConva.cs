@@ -12,7 +12,7 @@ namespace KNmConvaBD
     [Guid("A6B2CD8B-DA0F-44ED-93C0-9DEB8ABEC7EB"), ComVisible(true)]
     public interface IKNmConva
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         /// <summary>
         /// A return of 1 signals failed login, and p_txtError then holds the reason.

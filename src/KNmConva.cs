@@ -277,8 +277,8 @@ namespace KNmConvaBD
         /// Connection settings from the last Set_Appserver call, reused when the channel is
         /// rebuilt.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_Servidor;
+        private string g_Puerto;
         /// <summary>
         /// Shown to users after a timeout or lost connection; it asks them to sign in again.
         /// </summary>
@@ -295,7 +295,7 @@ namespace KNmConvaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
 
             // A login result of 1 counts as failure, and the service's error text is raised as a
             // COMException. The communication and timeout cases in ProgramLogin return 0, so they
@@ -311,14 +311,14 @@ namespace KNmConvaBD
         /// The two values are stored before the channel is built so InicializaServer can rebuild
         /// the same connection later. The previous channel is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
             if (this.com != null)
                 ((System.ServiceModel.IClientChannel)this.com).Abort();
 
-            ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF> vKNmConvaWCF = new ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF>(valueA, valueB);
+            ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF> vKNmConvaWCF = new ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF>(pStServidor, pStPuerto);
 
             this.com = vKNmConvaWCF.Channel;
         }
