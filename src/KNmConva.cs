@@ -43,7 +43,7 @@ namespace KNmConvaBD
             {
                 // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
 
             }
             catch (System.Exception ex)
@@ -143,9 +143,9 @@ namespace KNmConvaBD
             }
             catch (System.TimeoutException ex)
             {
-                // The message text comes from the Message field, not from the exception, so the
-                // caller sees the exception type followed by the inactivity notice.
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                // The caller sees the exception type followed by the inactivity notice, not the
+                // exception's own message.
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -170,7 +170,7 @@ namespace KNmConvaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -194,7 +194,7 @@ namespace KNmConvaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -223,7 +223,7 @@ namespace KNmConvaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -252,7 +252,7 @@ namespace KNmConvaBD
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -282,7 +282,7 @@ namespace KNmConvaBD
         /// <summary>
         /// Shown to users after a timeout or lost connection; it asks them to sign in again.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 
         public KNmConva()
@@ -391,11 +391,11 @@ namespace KNmConvaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -418,11 +418,11 @@ namespace KNmConvaBD
             {
                 // Unlike the other methods, the exception type and message text here are separated
                 // by two spaces.
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -442,11 +442,11 @@ namespace KNmConvaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -474,11 +474,11 @@ namespace KNmConvaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -502,11 +502,11 @@ namespace KNmConvaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -530,11 +530,11 @@ namespace KNmConvaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -574,7 +574,7 @@ namespace KNmConvaBD
             {
                 // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
