@@ -318,9 +318,7 @@ namespace KNmConvaBD
             if (this.com != null)
                 ((System.ServiceModel.IClientChannel)this.com).Abort();
 
-            ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF> vKNmConvaWCF = new ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF>(pStServidor, pStPuerto);
-
-            this.com = vKNmConvaWCF.Channel;
+            this.com = new ServiceWrapper<KNmConvaBD.ServiceReference.IKNmConvaWCF>(pStServidor, pStPuerto).Channel;
         }
 
         /// <summary>
@@ -407,8 +405,7 @@ namespace KNmConvaBD
         {
             try
             {
-                DateTime vFecServidor = com.BuscarFechaServidor();
-                return vFecServidor;
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -492,9 +489,7 @@ namespace KNmConvaBD
             {
                 object[] vArrayDatos = (object[])pDataIN;
 
-                int vRetorno = com.GenerarRMT(vArrayDatos);
-
-                return vRetorno;
+                return com.GenerarRMT(vArrayDatos);
             }
             catch (System.ServiceModel.FaultException ex)
             {
