@@ -413,8 +413,8 @@ namespace KNmConvaBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Unlike the other methods, the exception type and message text here are separated
-                // by two spaces.
+                // Unlike the methods above, this one and those below separate the exception type
+                // and message text by two spaces.
                 throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.TimeoutException ex)
